@@ -1,0 +1,48 @@
+using Intel.IntelConnect.IPC.Executer;
+using Intel.IntelConnect.IPC.v1.Executer;
+using Microsoft.Extensions.Logging;
+using Overclocking.Contract.Messages;
+using Overclocking.Plugin.Contract.DataObjects;
+using Overclocking.Plugin.Contract.Exceptions;
+using Intel.IntelConnect.IPC.Attributes;
+
+namespace Overclocking.Plugin.Executers
+{
+    /// <summary>
+    /// Sample show how to use <see cref="SimpleRequestExecuter{TExecutor, TRequestMsg, TResponseMsg}" />base class
+    /// </summary>
+    [Executer<RequestTurnOffAutoOverclockingMessage, ResponseTurnOffAutoOverclockingMessage>("Overclocking.Plugin.TurnOffAutoOverclocking")]
+    public class TurnOffAutoOverclockingRequestExecuter : SimpleRequestExecuter<TurnOffAutoOverclockingRequestExecuter, RequestTurnOffAutoOverclockingMessage, ResponseTurnOffAutoOverclockingMessage>, IRequestExecuter
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="TurnOffAutoOverclockingRequestExecuter"/>
+        /// </summary>
+        /// <param name="logger">Logger</param>
+        /// <param name="cts">Token used to indicate a cancellation.</param>
+        /// 
+        private IOverclockingLifeCycleManager _overclockingLifeCycleManager;
+        public TurnOffAutoOverclockingRequestExecuter(ILogger<TurnOffAutoOverclockingRequestExecuter> logger, CancellationTokenSource cts, IOverclockingLifeCycleManager overclockingLifeCycleManager) : base(logger, cts)
+        {
+            _overclockingLifeCycleManager = overclockingLifeCycleManager;
+        }
+
+        /// <summary>
+        /// This is the main method that will be run by the "executer" when input sent from the "requester"
+        /// </summary>
+        /// <param name="requestMsg">Request message type</param>
+        /// <returns>Response message type</returns>
+        protected override Task<ResponseTurnOffAutoOverclockingMessage> ExecuteAsync(RequestTurnOffAutoOverclockingMessage requestMsg)
+        {
+            AutoOverclockingResult autoOverclockingResult = new AutoOverclockingResult();
+            try
+            {
+                autoOverclockingResult = _overclockingLifeCycleManager.TurnOffAutomaticOverclocking();
+            }
+            catch (Exception ex)
+            {
+                Logger.LogInformation(ex,"IOverClockingLifeCycleManager Error while turning off Automatic Overclocking ");
+            }
+            return Task.FromResult(new ResponseTurnOffAutoOverclockingMessage(autoOverclockingResult));
+        }
+    }
+}
