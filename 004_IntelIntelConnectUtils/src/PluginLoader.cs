@@ -48,7 +48,7 @@ namespace Intel.IntelConnect.Utils
 
             // Convert to ConcurrentDictionary for thread-safe access and conditional additions
             var currentAssemblyMap = new ConcurrentDictionary<string, Assembly>(
-                currentAssemblies.ToDictionary(asm => asm.FullName ?? string.Empty));
+                currentAssemblies.DistinctBy(asm => asm.FullName).ToDictionary(asm => asm.FullName ?? string.Empty));
 
             // Get the referenced assemblies of the specified assembly
             var referencedAssemblies = assembly.GetReferencedAssemblies();

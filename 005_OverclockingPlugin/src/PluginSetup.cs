@@ -110,7 +110,7 @@ namespace Overclocking.Plugin
         {
             try
             {
-                var comType = Type.GetTypeFromProgID("OverclockingXtuSdkWrapper.OverclockingComInterface");
+                var comType = Type.GetTypeFromProgID("OverclockingXtuSdkWrapper.OverclockingComInterface") ?? Type.GetType("OverclockingXtuSdkWrapper.OverclockingComInterface");
                 if (comType != null)
                     return Activator.CreateInstance(comType) as IOverclockingComInterface;
                 else

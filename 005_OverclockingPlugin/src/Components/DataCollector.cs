@@ -67,11 +67,11 @@ namespace Overclocking.Plugin.Components
             string xtuResult = _comInterface.GetXTUVersion(out var xtuErrorCode);
             systemServiceInfo.XTUVersion = xtuErrorCode == 0 ? xtuResult : null;
 
-            string biosResult = _comInterface.GetInstalledIpfVersion(out var biosErrorCode);
-            systemServiceInfo.IpfVersion = biosErrorCode == 0 ? biosResult : null;
+            bool biosResult = _comInterface.GetBiosUPVEnabled(out var biosErrorCode);
+            systemServiceInfo.BiosUPVEnabled = biosErrorCode == 0 ? biosResult : null;
 
-            string hwSKU = _comInterface.GetInstalledIpfVersion(out var hwErrorCode);
-            systemServiceInfo.IpfVersion = hwErrorCode == 0 ? hwSKU : null;
+            string hwSKU = _comInterface.GetHWSKU(out var hwErrorCode);
+            systemServiceInfo.HWSKU = hwErrorCode == 0 ? hwSKU : null;
 
             return systemServiceInfo;
         }

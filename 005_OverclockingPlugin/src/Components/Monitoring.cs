@@ -37,7 +37,7 @@ namespace Overclocking.Plugin.Components
                     _logger.LogInformation("Monitoring : Attempting to stop monitoring");
                 }
                 //As a temporary fix giving a different call again as monitor always returns false at the first call
-                return _ocComInterface.MonitorIsRunning();
+                return !_ocComInterface.MonitorIsRunning();
             }
             catch (Exception e)
             {

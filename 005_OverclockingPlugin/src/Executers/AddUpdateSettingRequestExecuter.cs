@@ -2,7 +2,6 @@ using Intel.IntelConnect.IPC.Executer;
 using Intel.IntelConnect.IPC.v1.Executer;
 using Microsoft.Extensions.Logging;
 using Overclocking.Contract.Messages;
-using Overclocking.Plugin.Contract.Exceptions;
 using Intel.IntelConnect.IPC.Attributes;
 
 namespace Overclocking.Plugin.Executers

@@ -20,6 +20,18 @@ namespace Overclocking.Plugin.Executers
         private readonly IOverclockingLifeCycleManager _overclockingLifeCycleManager;
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="EventRequestExecuter"/>
+        /// </summary>
+        /// <param name="logger">Logger</param>
+        /// <param name="cts">Token used to indicate a cancellation.</param>
+        /// <param name="overclockingLifeCycleManager">Overclocking life cycle manager</param>
+        public EventRequestExecuter(ILogger<EventRequestExecuter> logger, CancellationTokenSource cts, IOverclockingLifeCycleManager overclockingLifeCycleManager) : base(logger, cts)
+        {
+            _logger = logger;
+            _overclockingLifeCycleManager = overclockingLifeCycleManager;
+        }
+
+        /// <summary>
         /// Starts the events submission, overriden the <see cref="RegisterEventExecuter{IEventExecuterWithLogger}.StartEventsAsync(IEnumerable{string}, IEventDispatcher)"/> method
         /// </summary>
         /// <param name="topics">Event topics send by the client.</param>

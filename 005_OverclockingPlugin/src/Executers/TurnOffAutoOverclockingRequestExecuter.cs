@@ -3,7 +3,6 @@ using Intel.IntelConnect.IPC.v1.Executer;
 using Microsoft.Extensions.Logging;
 using Overclocking.Contract.Messages;
 using Overclocking.Plugin.Contract.DataObjects;
-using Overclocking.Plugin.Contract.Exceptions;
 using Intel.IntelConnect.IPC.Attributes;
 
 namespace Overclocking.Plugin.Executers

@@ -1,0 +1,9 @@
+namespace Intel.IntelConnect.IPC.Events.Service
+{
+    /// <summary>
+    /// Dispatches events to every client connected to the channel.
+    /// </summary>
+    public interface IChannelEventDispatcher : IEventDispatcher
+    {
+    }
+}
