@@ -19,6 +19,10 @@ namespace Intel.IntelConnect.Utils
             var pluginDirectoryRoot = Path.GetDirectoryName(pluginFile);
             if (pluginDirectoryRoot == null) return null;
 
+            // what the dependent assemblies need in turn comes from the same folder
+            loadContext.Resolving += (context, name) => File.Exists(Path.Combine(pluginDirectoryRoot, name.Name + ".dll"))
+                ? context.LoadFromAssemblyPath(Path.Combine(pluginDirectoryRoot, name.Name + ".dll")) : null;
+
             foreach (var pluginDependents in GetReferencedAssemblies(pluginDirectoryRoot, assembly))
             {
                 Console.WriteLine(pluginDependents);

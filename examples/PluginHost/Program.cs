@@ -12,17 +12,12 @@ using Intel.IntelConnect.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using System.Reflection;
-using System.Runtime.Loader;
 using System.Text.Json;
 
 // Host and plug-in share these assemblies: load them first, as PluginLoader skips what is loaded.
 _ = new[] { typeof(IPluginSetup), typeof(IServiceCollection), typeof(ServiceProvider), typeof(ILogger) };
 
 var plugin = PluginLoader.LoadPlugin(Path.GetFullPath(args[0]));
-// PluginLoader loads the plug-in's own references; what those need in turn comes from the same folder.
-var pluginFolder = Path.GetDirectoryName(plugin.Location);
-AssemblyLoadContext.GetLoadContext(plugin).Resolving += (context, name) =>
-    File.Exists(Path.Combine(pluginFolder, name.Name + ".dll")) ? context.LoadFromAssemblyPath(Path.Combine(pluginFolder, name.Name + ".dll")) : null;
 var setup = (IPluginSetup)Activator.CreateInstance(PluginLoader.GetTypes(typeof(IPluginSetup), plugin).First());
 var executers = PluginLoader.GetTypes(typeof(IRequestExecuter), plugin)
     .ToDictionary(type => type.GetCustomAttribute<ExecuterAttribute>().Name);
