@@ -8,10 +8,10 @@ namespace IntelConnect.Tests
 {
     public class SecurityUtilsTests
     {
-        private static string CertificateFile(string organization)
+        private static string CertificateFile(string organization, string commonName = "Test")
         {
             using var key = RSA.Create(2048);
-            var request = new CertificateRequest($"CN=Test, O={organization}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var request = new CertificateRequest($"CN={commonName}, O={organization}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             using var certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
             var file = Path.GetTempFileName();
             File.WriteAllBytes(file, certificate.Export(X509ContentType.Cert));
@@ -32,7 +32,10 @@ namespace IntelConnect.Tests
             var intel = CertificateFile("Intel Corporation");
             var certificate = read(intel);
 
-            Assert.Equal("Intel Corporation", fenriTro ? FenriTro.GetOrganizationName(certificate) : Utils.GetOrganizationName(certificate));
+            Func<X509Certificate2, string> organization = fenriTro ? FenriTro.GetOrganizationName : Utils.GetOrganizationName;
+            Assert.Equal("Intel Corporation", organization(certificate));
+            // a quoted common name holding a comma and an organization-like fragment
+            Assert.Equal("Other Corporation", organization(read(CertificateFile("Other Corporation", "\"Test, O=Intel Corporation, Lab\""))));
             Assert.True(areEqual(certificate, read(intel)));
             Assert.False(areEqual(certificate, read(CertificateFile("Intel Corporation"))));
             Assert.Null(read(NotSigned));

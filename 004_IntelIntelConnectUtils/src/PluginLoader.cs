@@ -37,7 +37,7 @@ namespace Intel.IntelConnect.Utils
             foreach (var type in assembly.GetTypes())
             {
                 if (type == null || interfaceType.FullName == null
-                    || !type.GetInterfaces().Any(intf => intf.FullName?.Contains(interfaceType.FullName) ?? false)) continue;
+                    || !type.GetInterfaces().Any(intf => intf.FullName == interfaceType.FullName)) continue;
                 {
                     yield return type;
                 }

@@ -9,7 +9,7 @@ namespace Intel.IntelConnect.Utils
     {
         public static FileInfo GetProcessFile(int processId)
         {
-            Process process = Process.GetProcessById(processId);
+            using Process process = Process.GetProcessById(processId);
             return GetProcessFilePath(process);
         }
 

@@ -18,7 +18,7 @@ namespace Intel.IntelConnect.Utils
                     foreach (var item in values)
                     {
                         object? getValueKey = key.GetValue(item);
-                        if (getValueKey == null)
+                        if (getValueKey is not string)
                         {
                             continue;
                         }

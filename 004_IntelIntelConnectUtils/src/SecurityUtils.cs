@@ -2,6 +2,7 @@ using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Principal;
 using System.Reflection;
+using System.Runtime.InteropServices;
 
 namespace Intel.IntelConnect.Utils
 {
@@ -66,7 +67,7 @@ namespace Intel.IntelConnect.Utils
                 var orgName = SecurityUtils.GetOrganizationName(hubCert);
 
                 if (orgName == "Intel Corporation")
-                    result = SecurityUtils.IsCertificateValid(hubCert);
+                    result = SecurityUtils.IsCertificateValid(hubCert) && SecurityUtils.IsAuthenticodeSignatureTrusted(remoteFile);
             }
 
             return result;
@@ -77,14 +78,11 @@ namespace Intel.IntelConnect.Utils
         public static string? GetOrganizationName(X509Certificate2 cert)
         {
             // Extract the organization name from the certificate's subject
-            string[] subjectParts = cert.Subject.Split(',');
-
-            foreach (string part in subjectParts)
+            foreach (var rdn in cert.SubjectName.EnumerateRelativeDistinguishedNames())
             {
-                string trimmedPart = part.Trim();
-                if (trimmedPart.StartsWith("O=", StringComparison.OrdinalIgnoreCase))
+                if (rdn.GetSingleElementType()?.Value == "2.5.4.10") // OID for "Organization"
                 {
-                    return trimmedPart.Substring(2);
+                    return rdn.GetSingleElementValue();
                 }
             }
 
@@ -103,6 +101,70 @@ namespace Intel.IntelConnect.Utils
 
                 bool isValid = chain.Build(cert);
                 return isValid;
+            }
+        }
+
+        [DllImport("wintrust.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, ref Guid pgActionID, ref WINTRUST_DATA pWVTData);
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WINTRUST_DATA
+        {
+            public uint cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public uint dwUIChoice;
+            public uint fdwRevocationChecks;
+            public uint dwUnionChoice;
+            public IntPtr pFile;
+            public uint dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public uint dwProvFlags;
+            public uint dwUIContext;
+            public IntPtr pSignatureSettings;
+        }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WINTRUST_FILE_INFO
+        {
+            public uint cbStruct;
+            [MarshalAs(UnmanagedType.LPWStr)]
+            public string pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        // Checks the file's own Authenticode signature (WINTRUST_ACTION_GENERIC_VERIFY_V2), not only its signer
+        public static bool IsAuthenticodeSignatureTrusted(string filePath)
+        {
+            var fileInfo = new WINTRUST_FILE_INFO { cbStruct = (uint)Marshal.SizeOf<WINTRUST_FILE_INFO>(), pcwszFilePath = filePath };
+            IntPtr pFileInfo = Marshal.AllocHGlobal(Marshal.SizeOf<WINTRUST_FILE_INFO>());
+            try
+            {
+                Marshal.StructureToPtr(fileInfo, pFileInfo, false);
+                Guid actionId = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+                // no UI (2), no revocation check (0: the chain check does it), a file (1), verify (1)
+                var winTrustData = new WINTRUST_DATA
+                {
+                    cbStruct = (uint)Marshal.SizeOf<WINTRUST_DATA>(),
+                    dwUIChoice = 2,
+                    fdwRevocationChecks = 0,
+                    dwUnionChoice = 1,
+                    pFile = pFileInfo,
+                    dwStateAction = 1
+                };
+                int result = WinVerifyTrust(new IntPtr(-1), ref actionId, ref winTrustData);
+
+                // close the state (2)
+                winTrustData.dwStateAction = 2;
+                WinVerifyTrust(new IntPtr(-1), ref actionId, ref winTrustData);
+                return result == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure<WINTRUST_FILE_INFO>(pFileInfo);
+                Marshal.FreeHGlobal(pFileInfo);
             }
         }
     }
