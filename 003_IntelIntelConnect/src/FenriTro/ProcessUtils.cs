@@ -7,7 +7,11 @@ namespace Intel.IntelConnect.FenriTro
 {
     public static class ProcessUtils
     {
-        public static FileInfo GetProcessFile(int processId) => GetProcessFilePath(Process.GetProcessById(processId));
+        public static FileInfo GetProcessFile(int processId)
+        {
+            using var process = Process.GetProcessById(processId);
+            return GetProcessFilePath(process);
+        }
 
         private static FileInfo GetProcessFilePath(Process process)
         {

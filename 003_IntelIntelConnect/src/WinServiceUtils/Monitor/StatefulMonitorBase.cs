@@ -97,7 +97,7 @@ namespace Intel.IntelConnect.WinServiceUtils.Monitor
             try
             {
                 _ = _eventDispatcher.DispatchEventAsync(
-                    CreateEventMessage(CurrentState));
+                    CreateEventMessage(CurrentState)).ContinueWith(task => _logger.LogError(task.Exception, "DispatchEventAsync failed"), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception ex)
             {
