@@ -137,7 +137,7 @@ namespace WifiCredentialPrompter
             labelControl_status.Visibility = Visibility.Hidden;
             this.Focus();
 
-            ComboBox combox = new System.Windows.Controls.ComboBox();
+            ComboBox combox = this.dropDownButton_security;
             String no_security = "";
             String default_security = securitySchemes[(securitySchemes.Length > 3 ? 3 : securitySchemes.Length)];
             int count = (securitySchemes.Length > 32 ? 32 : securitySchemes.Length);
@@ -169,7 +169,7 @@ namespace WifiCredentialPrompter
 
                 string sep = "\n\n";
 
-                textBlock_networkname.Text = Properties.Resources.EnterpriseSecurityUnsupported + sep + m_ssid.Replace("&", "&&");
+                textBlock_networkname.Text = Properties.Resources.EnterpriseSecurityUnsupported + sep + m_ssid;
 
                 textBlock_networkname.TextWrapping = TextWrapping.Wrap;
                 if (CheckForR2LChars(textBlock_networkname.Text))
@@ -196,7 +196,7 @@ namespace WifiCredentialPrompter
                 m_IsWEP = true;
                 string sep = "\n\n";
 
-                textBlock_networkname.Text = Properties.Resources.WEPUnsupported + sep + m_ssid.Replace("&", "&&");
+                textBlock_networkname.Text = Properties.Resources.WEPUnsupported + sep + m_ssid;
 
                 if (CheckForR2LChars(textBlock_networkname.Text))
                 {
@@ -236,7 +236,7 @@ namespace WifiCredentialPrompter
                 }
                 else
                 {
-                    textBlock_connecttossid.Text = m_ssid.Replace("_", "__");
+                    textBlock_connecttossid.Text = m_ssid;
                     labelControl_connecttossid.FontWeight = FontWeights.Bold;
                 }
 
@@ -850,8 +850,8 @@ namespace WifiCredentialPrompter
                 DisableControlsForConnectionInProgress(true);
                 Console.WriteLine("simpleButton_connect_Click: successfully requested connect to: " + create_ssid + ", " + m_bssid);
                 this.labelControl_status.Content = Properties.Resources.PleaseWaitForConnection;
-                m_ConnectInProgress = true;
                 m_ConnectInProgressStartTime = DateTime.Now;
+                m_ConnectInProgress = true;
             }
             else
             {
