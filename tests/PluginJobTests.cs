@@ -38,13 +38,19 @@ namespace IntelConnect.Tests
         [Fact]
         public void PlatformCompatibilityFollowsTheProcessor()
         {
-            using var xtuService = new XtuService();
+            var xtuService = new XtuService();
             using (var host = new PluginHost(TestRegistry.Create()))
             {
                 var compatibility = host.Send("Overclocking.Plugin.GetPlatformCompatibility")["PlatformCompatibility"];
                 Assert.True((bool)compatibility["IsSystemCompatible"]);
                 Assert.Equal(TestRegistry.EligibleProcessor, (string)compatibility["ProcessorName"]);
+
+                xtuService.Dispose();
+                var stopped = host.Send("Overclocking.Plugin.GetPlatformCompatibility")["PlatformCompatibility"];
+                Assert.False((bool)stopped["IsSystemCompatible"]);
+                Assert.Equal(["ocl_service_is_stopped"], stopped["List"].AsArray().Select(flag => (string)flag));
             }
+            using var xtuServiceAgain = new XtuService();
             using (var host = new PluginHost(TestRegistry.Create("Intel(R) Core(TM) Ultra 7 265")))
             {
                 var compatibility = host.Send("Overclocking.Plugin.GetPlatformCompatibility")["PlatformCompatibility"];
@@ -160,12 +166,17 @@ namespace IntelConnect.Tests
         {
             var xtuService = new XtuService();
             using var host = new PluginHost(TestRegistry.Create());
-            host.RegisterEvent("Overclocking.Plugin.XtuServiceMonitoringEvent");
+            // several topics in one request: each is started, and each stopped
+            var topics = """{"Topics":["Overclocking.Plugin.XtuServiceMonitoringEvent","Overclocking.Plugin.BenchmarkingEvent"],"Register":true}""";
+            host.Send("Overclocking.Plugin.RegisterEvent", topics);
             host.NextLog(line => line.Contains("XtuServiceStatus On = True"));
+            Assert.NotNull(host.NextEvent("Overclocking.Plugin.BenchmarkingEvent"));
 
             xtuService.Dispose();
 
             Assert.False((bool)host.NextEvent("Overclocking.Plugin.XtuServiceMonitoringEvent")["IsXtuServiceRunning"]);
+            host.Send("Overclocking.Plugin.RegisterEvent", topics.Replace("true", "false"));
+            Assert.EndsWith("Xtu Service monitor Terminated", host.NextCancel("Overclocking.Plugin.XtuServiceMonitoringEvent"));
         }
     }
 }

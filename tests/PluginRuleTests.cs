@@ -1,16 +1,21 @@
+using Intel.IntelConnect.IPC.CommonTypes;
+using Intel.IntelConnect.IPC.Events.Service;
 using Microsoft.Extensions.Logging.Abstractions;
+using Overclocking.Plugin;
 using Overclocking.Plugin.Components;
+using Overclocking.Plugin.Executers;
 using Overclocking.Plugin.Utilities;
 using Overclocking.Plugin.Worker;
 using OverclockingXtuSdkWrapper;
 using OverclockingXtuSdkWrapper.Enum;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace IntelConnect.Tests
 {
     /// <summary>
-    /// Test double of the XTU SDK: each method answers what the test sets, and the calls are recorded.
+    /// Test double of the XTU SDK (or of another interface): each method answers what the test sets, and the calls are recorded.
     /// </summary>
     public class ComDouble : DispatchProxy
     {
@@ -54,6 +59,15 @@ namespace IntelConnect.Tests
         private class QueryService(bool isRunning) : IQueryService
         {
             public bool IsProcessRunning(string processName) => isRunning;
+        }
+
+        private class Dispatcher : IEventDispatcher
+        {
+            public TaskCompletionSource<string> Cancelled { get; } = new();
+
+            public Task<bool> DispatchEventAsync(EventMessageHeader eventMessage) => Task.FromResult(true);
+
+            public Task CancelEventAsync(string topic, string reason, int code) => Task.FromResult(Cancelled.TrySetResult(reason));
         }
 
         private static string SetProcessor(string processorName)
@@ -202,6 +216,30 @@ namespace IntelConnect.Tests
             worker.PersistSpeedOptimizerState();
 
             Assert.Contains(expectedCall, sdk.Calls);
+        }
+
+        [Fact]
+        public void XtuServiceMonitoringStopsRightAfterItStarts()
+        {
+            var dispatcher = new Dispatcher();
+            var worker = new XtuServiceMonitorWorker(NullLogger<XtuServiceMonitorWorker>.Instance, new QueryService(true));
+
+            worker.StartMonitoring(dispatcher);
+            worker.StopMonitoring();
+
+            Assert.True(dispatcher.Cancelled.Task.Wait(5000));
+        }
+
+        [Fact]
+        public async Task SuspendResumeXtuAnswersItsFailure()
+        {
+            var lifeCycleManager = DispatchProxy.Create<IOverclockingLifeCycleManager, ComDouble>();
+            ((ComDouble)(object)lifeCycleManager).Throw("SuspendResumeXTU");
+            var executer = new SuspendResumeXTUExecuter(NullLogger<SuspendResumeXTUExecuter>.Instance, new CancellationTokenSource(), lifeCycleManager);
+
+            var response = await executer.ExecuteRequestAsync("""{"IsSuspend":true}""", new Dispatcher());
+
+            Assert.False((bool)JsonNode.Parse(response)["IsSuccess"]);
         }
     }
 }

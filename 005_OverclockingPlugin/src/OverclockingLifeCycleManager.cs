@@ -164,6 +164,8 @@ namespace Overclocking.Plugin
                 if (!result.IsSuccess)
                 {
                     platformCompatibility.List = result.SystemCompatibilityFlags;
+                    platformCompatibility.IsSystemCompatible = false;
+                    _isSystemCompatibilityChecked = false;
                     return
                         platformCompatibility;
                 }
@@ -184,7 +186,7 @@ namespace Overclocking.Plugin
                 }
 
                 if (platformCompatibility.List != null && platformCompatibility.List.Count > 0)
-                    _logger.LogInformation("OCLCM - Compatibility issue List [Initialize succeeded] - " + String.Join(", ", systemCompatibilityFlags));
+                    _logger.LogInformation("OCLCM - Compatibility issue List [Initialize succeeded] - " + String.Join(", ", platformCompatibility.List));
 
                 _logger.LogInformation($"OCLCM : SystemUnlocked = {_platformEligibilityChecker.SystemUnlocked}, " +
                     $"TurboBoostTechenabled = {_platformEligibilityChecker.IsTurboBoostTechnologyEnabled}, " +

@@ -41,19 +41,20 @@ namespace Overclocking.Plugin.Executers
         protected override Task StartEventsAsync(IEnumerable<string> topics, IEventDispatcher eventDispatcher)
         {
             Logger.LogInformation("StartEvents ....");
-            switch (true)
+            foreach (var topic in topics)
+            switch (topic)
             {
-                case var _ when topics.Contains("Overclocking.Plugin.OverclockingDataEvent"):
+                case "Overclocking.Plugin.OverclockingDataEvent":
                     {
                         _overclockingLifeCycleManager.StartPolling(eventDispatcher);
                         break;
                     }
-                case var _ when topics.Contains("Overclocking.Plugin.BenchmarkingEvent"):
+                case "Overclocking.Plugin.BenchmarkingEvent":
                     {
                         _overclockingLifeCycleManager.GetBenchmarkData(eventDispatcher);
                         break;
                     }
-                case var _ when topics.Contains("Overclocking.Plugin.XtuServiceMonitoringEvent"):
+                case "Overclocking.Plugin.XtuServiceMonitoringEvent":
                     {
                         _overclockingLifeCycleManager.StartXtuSvcMonitoring(eventDispatcher);
                         break;
@@ -75,19 +76,20 @@ namespace Overclocking.Plugin.Executers
         
         protected override Task StopEventsAsync(IEnumerable<string> topics)
         {
-            switch (true)
+            foreach (var topic in topics)
+            switch (topic)
             {
-                case var _ when topics.Contains("Overclocking.Plugin.OverclockingDataEvent"):
+                case "Overclocking.Plugin.OverclockingDataEvent":
                     {
                         _overclockingLifeCycleManager.StopPolling();
                         break;
                     }
-                case var _ when topics.Contains("Overclocking.Plugin.BenchmarkingEvent"):
+                case "Overclocking.Plugin.BenchmarkingEvent":
                     {
                         _overclockingLifeCycleManager.UnsubscribeFromBenchmarkEvent();
                         break;
                     }
-                case var _ when topics.Contains("Overclocking.Plugin.XtuServiceMonitoringEvent"):
+                case "Overclocking.Plugin.XtuServiceMonitoringEvent":
                     {
                         _overclockingLifeCycleManager.StopXtuSvcMonitoring();
                         break;

@@ -36,7 +36,8 @@ namespace Overclocking.Plugin.Executers
             }
             catch (Exception ex)
             {
-                Logger.LogInformation(ex,"IOverClockingLifeCycleManager Error while turning on Automatic Overclocking ");
+                Logger.LogError(ex,"IOverClockingLifeCycleManager Error while suspending or resuming XTU ");
+                return Task.FromResult(new ResponseSuspendResumeXTUMessage(false));
             }
             return Task.FromResult(new ResponseSuspendResumeXTUMessage(true));
         }

@@ -69,13 +69,13 @@ namespace Overclocking.Plugin.Worker
             _logger.LogInformation("StartPolling");
             int pollingDurationMs = 10000;
             int retryCount = 0;
+            _cancellationTokenSource = new CancellationTokenSource();
             _ = Task.Run(async () =>
             {
                 try
                 {
                     pollingDurationMs = _regUtil.GetRegistryValueInt("SYSTEM\\CurrentControlSet\\Services\\Intel Network Helper Service\\Parameters", "KillerISOPollingInterval", pollingDurationMs);
                     _logger.LogInformation($"Polling Duration - {pollingDurationMs}");
-                    _cancellationTokenSource = new CancellationTokenSource();
 
                     do
                     {
@@ -98,6 +98,8 @@ namespace Overclocking.Plugin.Worker
                                 return;
                             }
                         }
+                        else
+                            retryCount = 0;
                         var autoOverclockingPageData = GetAutoOCPageData(initializerResult);
                         autoOverclockingPageData.PollingStatus = (int)Constants.PollingStatus.Successfull;
                         if (!autoOverclockingPageData.IsIsoOn)

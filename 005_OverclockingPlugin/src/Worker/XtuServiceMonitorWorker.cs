@@ -59,12 +59,11 @@ namespace Overclocking.Plugin.Worker
             }
             else
             {
+                _cancellationTokenSource = new CancellationTokenSource();
                 _monitoringTask = Task.Run(async () =>
                 {
                     try
                     {
-                        _cancellationTokenSource = new CancellationTokenSource();
-
                         _logger.LogInformation("XtuServiceMonitorWorker : Starting Service Monitor Worker loop");
 
                         bool isFirstTime = true;
