@@ -14,7 +14,7 @@ namespace IntelConnect.Tests
         // The configuration (Debug, Release) the tests were built in.
         public static readonly string Configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
 
-        public static string PluginFile => Path("005_OverclockingPlugin/bin", Configuration, "net10.0/Overclocking.Plugin.dll");
+        public static string PluginFile => Path("Overclocking.Plugin/bin", Configuration, "net10.0/Overclocking.Plugin.dll");
 
         public static string Path(params string[] parts) => System.IO.Path.Combine([Root, .. parts]);
 
