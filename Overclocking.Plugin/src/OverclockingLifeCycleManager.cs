@@ -373,7 +373,7 @@ namespace Overclocking.Plugin
 
                             if (compatibility.IsSystemCompatible)
                             {
-                                bool isISOOn = _speedOptimizer.ISIsoOn();
+                                bool isISOOn = _speedOptimizer.IsIsoOn();
                                 _logger.LogInformation("OCLCM : " + $"ISO Status ON: {isISOOn}");
 
                                 if (!isISOOn)
@@ -428,7 +428,7 @@ namespace Overclocking.Plugin
 
                 if (compatibility.IsSystemCompatible)
                 {
-                    bool isISOOn = _speedOptimizer.ISIsoOn();
+                    bool isISOOn = _speedOptimizer.IsIsoOn();
                     _logger.LogInformation("OCLCM : " + $"ISO Status ON: {isISOOn}");
 
                     if (isISOOn)

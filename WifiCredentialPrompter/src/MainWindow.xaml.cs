@@ -138,7 +138,7 @@ namespace WifiCredentialPrompter
             this.Focus();
 
             ComboBox combox = this.dropDownButton_security;
-            String no_security = "";
+            String chosen_security = "";
             String default_security = securitySchemes[(securitySchemes.Length > 3 ? 3 : securitySchemes.Length)];
             int count = (securitySchemes.Length > 32 ? 32 : securitySchemes.Length);
             UInt64 mask = 1; 
@@ -151,16 +151,16 @@ namespace WifiCredentialPrompter
                 }
 
                 if ((mask & m_defaultMask) != 0)
-                    no_security = securitySchemes[xx];
+                    chosen_security = securitySchemes[xx];
 
                 mask <<= 1;
             }
-            if (no_security == "")
-                no_security = default_security;
+            if (chosen_security == "")
+                chosen_security = default_security;
             combox.SelectionChanged += OnDropDownItemClick_Security;
             this.dropDownButton_security = combox;
 
-            this.dropDownButton_security.Text = no_security;
+            this.dropDownButton_security.Text = chosen_security;
 
 
             if( m_IsEnterpriseSecurity == true )
@@ -765,8 +765,8 @@ namespace WifiCredentialPrompter
 
             hexssid = hexssid.Replace("-", "");
 
-            string sw = create_ssid;
-            string each = create_ssid; 
+            string profileName = create_ssid;
+            string ssidName = create_ssid; 
 
             string nonBroadcast = (0 == m_ssid.Length ? "<nonBroadcast>true</nonBroadcast>" : "" );
 
@@ -775,8 +775,8 @@ namespace WifiCredentialPrompter
 
             string ConnectionMode = SetConnectionAuto ? autoMode : manualMode;
 
-            sw = ReplaceXMLReserveCharsWithEscapes(sw);
-            each = ReplaceXMLReserveCharsWithEscapes(each);
+            profileName = ReplaceXMLReserveCharsWithEscapes(profileName);
+            ssidName = ReplaceXMLReserveCharsWithEscapes(ssidName);
 
             // xml
             string xml = "";
@@ -785,27 +785,27 @@ namespace WifiCredentialPrompter
                 case ("WEP"):
                     if (textEdit_securitykey.Password.Length == 0)
                     {
-                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + sw +
-                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + each + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>open</authentication><encryption>none</encryption><useOneX>false</useOneX></authEncryption></security></MSM></WLANProfile>";
+                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + profileName +
+                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + ssidName + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>open</authentication><encryption>none</encryption><useOneX>false</useOneX></authEncryption></security></MSM></WLANProfile>";
 
                     }
                     else
                     {
-                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + sw +
-                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + each + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>open</authentication><encryption>WEP</encryption><useOneX>false</useOneX></authEncryption><sharedKey><keyType>networkKey</keyType><protected>false</protected><keyMaterial>" + ReplaceXMLReserveCharsWithEscapes(textEdit_securitykey.Password) + "</keyMaterial></sharedKey></security></MSM></WLANProfile>";
+                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + profileName +
+                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + ssidName + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>open</authentication><encryption>WEP</encryption><useOneX>false</useOneX></authEncryption><sharedKey><keyType>networkKey</keyType><protected>false</protected><keyMaterial>" + ReplaceXMLReserveCharsWithEscapes(textEdit_securitykey.Password) + "</keyMaterial></sharedKey></security></MSM></WLANProfile>";
                     }
                     break;
                 case ("WPA-Personal"):
                     if (textEdit_securitykey.Password.Length == 0)
                     {
-                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + sw +
-                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + each + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>open</authentication><encryption>none</encryption><useOneX>false</useOneX></authEncryption></security></MSM></WLANProfile>";
+                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + profileName +
+                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + ssidName + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>open</authentication><encryption>none</encryption><useOneX>false</useOneX></authEncryption></security></MSM></WLANProfile>";
 
                     }
                     else
                     {
-                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + sw +
-                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + each + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>WPAPSK</authentication><encryption>TKIP</encryption><useOneX>false</useOneX></authEncryption><sharedKey><keyType>passPhrase</keyType><protected>false</protected><keyMaterial>" + ReplaceXMLReserveCharsWithEscapes(textEdit_securitykey.Password) + "</keyMaterial></sharedKey></security></MSM></WLANProfile>";
+                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + profileName +
+                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + ssidName + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>WPAPSK</authentication><encryption>TKIP</encryption><useOneX>false</useOneX></authEncryption><sharedKey><keyType>passPhrase</keyType><protected>false</protected><keyMaterial>" + ReplaceXMLReserveCharsWithEscapes(textEdit_securitykey.Password) + "</keyMaterial></sharedKey></security></MSM></WLANProfile>";
 
                     }
                     break;
@@ -813,14 +813,14 @@ namespace WifiCredentialPrompter
                 case ("WPA3-Personal"):
                     if (textEdit_securitykey.Password.Length == 0)
                     {
-                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + sw +
-                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + each + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>open</authentication><encryption>none</encryption><useOneX>false</useOneX></authEncryption></security></MSM></WLANProfile>";
+                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + profileName +
+                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + ssidName + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>open</authentication><encryption>none</encryption><useOneX>false</useOneX></authEncryption></security></MSM></WLANProfile>";
 
                     }
                     else
                     {
-                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + sw +
-                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + each + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>WPA3SAE</authentication><encryption>AES</encryption><useOneX>false</useOneX></authEncryption><sharedKey><keyType>passPhrase</keyType><protected>false</protected><keyMaterial>" + ReplaceXMLReserveCharsWithEscapes(textEdit_securitykey.Password) + "</keyMaterial></sharedKey></security></MSM></WLANProfile>";
+                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + profileName +
+                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + ssidName + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>WPA3SAE</authentication><encryption>AES</encryption><useOneX>false</useOneX></authEncryption><sharedKey><keyType>passPhrase</keyType><protected>false</protected><keyMaterial>" + ReplaceXMLReserveCharsWithEscapes(textEdit_securitykey.Password) + "</keyMaterial></sharedKey></security></MSM></WLANProfile>";
 
                     }
                     break;
@@ -829,14 +829,14 @@ namespace WifiCredentialPrompter
                 default:
                     if (textEdit_securitykey.Password.Length == 0)
                     {
-                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + sw +
-                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + each + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>open</authentication><encryption>none</encryption><useOneX>false</useOneX></authEncryption></security></MSM></WLANProfile>";
+                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + profileName +
+                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + ssidName + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>open</authentication><encryption>none</encryption><useOneX>false</useOneX></authEncryption></security></MSM></WLANProfile>";
                      
                     }
                     else
                     {
-                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + sw +
-                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + each + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>WPA2PSK</authentication><encryption>AES</encryption><useOneX>false</useOneX></authEncryption><sharedKey><keyType>passPhrase</keyType><protected>false</protected><keyMaterial>" + ReplaceXMLReserveCharsWithEscapes(textEdit_securitykey.Password) + "</keyMaterial></sharedKey></security></MSM></WLANProfile>";
+                        xml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>" + profileName +
+                        "</name><SSIDConfig><SSID><hex>" + hexssid + "</hex><name>" + ssidName + "</name></SSID>" + nonBroadcast + "</SSIDConfig><connectionType>ESS</connectionType>" + ConnectionMode + "<MSM><security><authEncryption><authentication>WPA2PSK</authentication><encryption>AES</encryption><useOneX>false</useOneX></authEncryption><sharedKey><keyType>passPhrase</keyType><protected>false</protected><keyMaterial>" + ReplaceXMLReserveCharsWithEscapes(textEdit_securitykey.Password) + "</keyMaterial></sharedKey></security></MSM></WLANProfile>";
                        
                     }
                     break;

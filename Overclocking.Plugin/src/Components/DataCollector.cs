@@ -46,7 +46,7 @@ namespace Overclocking.Plugin.Components
                     MonitoringLibErrorCodelist = monitoringData.ErrorCodes,
                 };
 
-                 data.IsIsoOn = _speedOptimizer.ISIsoOn();
+                 data.IsIsoOn = _speedOptimizer.IsIsoOn();
             }
             catch(Exception e)
             {

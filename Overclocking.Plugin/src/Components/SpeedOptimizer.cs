@@ -123,7 +123,7 @@ namespace Overclocking.Plugin.Components
         /// <summary>
         /// Check if speed optimizer is on 
         /// </summary>
-        public bool ISIsoOn()
+        public bool IsIsoOn()
         {
             try
             {

@@ -31,17 +31,17 @@ namespace Overclocking.Plugin.Executers
         /// <returns>Response message type</returns>
         protected override Task<ResponseGetPlatformCompatibilityMessage> ExecuteAsync(RequestGetPlatformCompatibilityMessage requestMsg)
         {
-            PlatformCompatibility @platformCompatibility = new PlatformCompatibility(false, string.Empty);
+            PlatformCompatibility platformCompatibility = new PlatformCompatibility(false, string.Empty);
             try
             {
-                @platformCompatibility = _overclockingLifeCycleManager.VerifyPlatformCompatibility();
+                platformCompatibility = _overclockingLifeCycleManager.VerifyPlatformCompatibility();
             }
             catch (Exception ex)
             {
                 Logger.LogInformation(ex,"IOverClockingLifeCycleManager Error ");
             }
 
-            ResponseGetPlatformCompatibilityMessage getPlatformCompatibility = new ResponseGetPlatformCompatibilityMessage(@platformCompatibility);
+            ResponseGetPlatformCompatibilityMessage getPlatformCompatibility = new ResponseGetPlatformCompatibilityMessage(platformCompatibility);
             return Task.FromResult(getPlatformCompatibility);
         }
     }

@@ -29,7 +29,7 @@ namespace Overclocking.Plugin.Worker
             int regValue;
             try
             {
-                isIsoOn = _speedOptimizer.ISIsoOn();
+                isIsoOn = _speedOptimizer.IsIsoOn();
                 regValue = isIsoOn ? 1 : 0;
             }
             catch
@@ -47,7 +47,7 @@ namespace Overclocking.Plugin.Worker
                 var lastStoredValue = _registryUtil.GetRegistryValueInt("SYSTEM\\CurrentControlSet\\Services\\Intel Network Helper Service\\Parameters", "OCStautsAtLastSleep", 2);
                 _logger.LogInformation($"ISOPersistenceWorker : ISO State Before Sleep - {lastStoredValue}");
 
-                bool isIsoOn = _speedOptimizer.ISIsoOn();
+                bool isIsoOn = _speedOptimizer.IsIsoOn();
                 _logger.LogInformation($"ISOPersistenceWorker : Is ISO On - {isIsoOn}");
 
                 if (lastStoredValue == 1 && !isIsoOn)
@@ -83,18 +83,18 @@ namespace Overclocking.Plugin.Worker
                 initializerResult = _initializer.Initialize();
                 if (initializerResult.IsSuccess)
                 {
-                    var speedOString = _speedOptimizer.EnableSpeedOptimizer();
-                    if (speedOString == 0)
+                    var isoResult = _speedOptimizer.EnableSpeedOptimizer();
+                    if (isoResult == 0)
                     {
-                        autoOverclockingResult = GetReturnResult(Constant.OCSuccessReturn, initializerResult, speedOString);
+                        autoOverclockingResult = GetReturnResult(Constant.OCSuccessReturn, initializerResult, isoResult);
                     }
                     else
                     {
-                        if (speedOString == 1 || speedOString == 2)
+                        if (isoResult == 1 || isoResult == 2)
                         {
                             _logger.LogInformation("OCLCM : ISO already optimized");
                         }
-                        autoOverclockingResult = GetReturnResult(Constant.ToggleSpeedOptimizerFailureReturn, initializerResult, speedOString);
+                        autoOverclockingResult = GetReturnResult(Constant.ToggleSpeedOptimizerFailureReturn, initializerResult, isoResult);
                     }
                 }
                 else
@@ -120,18 +120,18 @@ namespace Overclocking.Plugin.Worker
                 initializerResult = _initializer.Initialize();
                 if (initializerResult.IsSuccess)
                 {
-                    int? speedOString = _speedOptimizer.DisableSpeedOptimizer();
-                    if (speedOString == 0)
+                    int? isoResult = _speedOptimizer.DisableSpeedOptimizer();
+                    if (isoResult == 0)
                     {
-                        autoOverclockingResult = GetReturnResult(Constant.OCSuccessReturn, initializerResult, speedOString);
+                        autoOverclockingResult = GetReturnResult(Constant.OCSuccessReturn, initializerResult, isoResult);
                     }
                     else
                     {
-                        if (speedOString == 6)
+                        if (isoResult == 6)
                         {
                             _logger.LogWarning("OCLCM : ISO is already OFF");
                         }
-                        autoOverclockingResult = GetReturnResult(Constant.ToggleSpeedOptimizerFailureReturn, initializerResult, speedOString);
+                        autoOverclockingResult = GetReturnResult(Constant.ToggleSpeedOptimizerFailureReturn, initializerResult, isoResult);
                     }
                 }
                 else
