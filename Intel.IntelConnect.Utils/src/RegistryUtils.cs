@@ -17,12 +17,11 @@ namespace Intel.IntelConnect.Utils
                     string[] values = key.GetValueNames();
                     foreach (var item in values)
                     {
-                        object? getValueKey = key.GetValue(item);
-                        if (getValueKey is not string)
+                        if (key.GetValue(item) is not string stringValue)
                         {
                             continue;
                         }
-                        keySubStringValues.Add((string)getValueKey);
+                        keySubStringValues.Add(stringValue);
                     }
                 }
             }

@@ -21,8 +21,7 @@ namespace Intel.IntelConnect.Utils
         {
             try
             {
-                X509Certificate2 cert = new X509Certificate2(exePath);
-                return cert;
+                return new X509Certificate2(exePath);
             }
             catch (Exception)
             {
@@ -99,8 +98,7 @@ namespace Intel.IntelConnect.Utils
                 chain.ChainPolicy.VerificationFlags = X509VerificationFlags.NoFlag;
                 chain.ChainPolicy.VerificationTime = DateTime.Now;
 
-                bool isValid = chain.Build(cert);
-                return isValid;
+                return chain.Build(cert);
             }
         }
 

@@ -136,14 +136,12 @@ namespace Overclocking.Plugin
         {
             try
             {
-                InitializerResult result = _initializer.Initialize();
-                return result;
+                return _initializer.Initialize();
             }
             catch (Exception ex)
             {
                 _logger.LogError(ex, "OCLCM - exception while Initializing and registering to XTU events");
-                InitializerResult result = new InitializerResult();
-                return result;
+                return new InitializerResult();
             }
         }
 
@@ -198,9 +196,7 @@ namespace Overclocking.Plugin
             catch (Exception ex)
             {
                 _logger.LogError(ex, "OCLCM - exception while Initializing and checking ISO eligibility");
-                PlatformCompatibility list =
-                  new PlatformCompatibility(false, string.Empty);
-                return list;
+                return new PlatformCompatibility(false, string.Empty);
             }
         }
 
@@ -277,8 +273,7 @@ namespace Overclocking.Plugin
             InitializerResult initializationResult = _initializer.Initialize();
             if (initializationResult.IsSuccess)
             {
-                var retVal = _pollingWorker.StopPolling();
-                if (retVal)
+                if (_pollingWorker.StopPolling())
                 {
                     _logger.LogInformation("OCLCM : Polling Worker cancellation request successful");
                     if (_monitoring.StopMonitoring())
@@ -323,13 +318,9 @@ namespace Overclocking.Plugin
         /// <returns></returns>
         public int GetSettingValue(string settingName, int defaultValue)
         {
-            int result = 0;
-
             string registryPath = "SYSTEM\\CurrentControlSet\\Services\\Intel Network Helper Service\\Parameters";
 
-            result = _regUtil.GetRegistryValueInt(registryPath, settingName, defaultValue);
-            
-            return result;
+            return _regUtil.GetRegistryValueInt(registryPath, settingName, defaultValue);
         }
 
         /// <summary>
@@ -341,8 +332,7 @@ namespace Overclocking.Plugin
         public bool AddUpdateSetting(string settingName, int settingValue)
         {
             string registryPath = "SYSTEM\\CurrentControlSet\\Services\\Intel Network Helper Service\\Parameters";
-            bool result = _regUtil.SetRegistryValue(registryPath, settingName, settingValue);
-            return result;
+            return _regUtil.SetRegistryValue(registryPath, settingName, settingValue);
         }
 
         /// <summary>
@@ -476,11 +466,10 @@ namespace Overclocking.Plugin
             if (result && initializerResult.IsSuccess)
             {
                 var isSubscribed = _eventSubscriber.RegisterToXTUBenchmarkEvents();
-                var isBenchmarkSubscribed = _eventSubscriber.RegisterToBenchmarkingCOMEvents();
+                _eventSubscriber.RegisterToBenchmarkingCOMEvents();
                 if (isSubscribed)
                 {
-                    var starttime = DateTime.Now;
-                    _benchmarkWorker.StartListentingtoBenchMark(eventDispatcher, starttime);
+                    _benchmarkWorker.StartListentingtoBenchMark(eventDispatcher, DateTime.Now);
                     _comInterface.RunBenchmark();
                     _logger.LogInformation("OCLCM : Running Benchmark...");
                 }

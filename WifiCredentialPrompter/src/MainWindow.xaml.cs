@@ -104,7 +104,7 @@ namespace WifiCredentialPrompter
 
             if (choiceMask != 0xFFFFFFFF && choiceMask != 0)
             {
-                UInt64 test = (UInt64)0x80000000;
+                UInt64 test = 0x80000000;
                 for (int xx = 31; xx >= 0; xx--)
                 {
                     if ((test & choiceMask) != 0)
@@ -137,7 +137,6 @@ namespace WifiCredentialPrompter
             labelControl_status.Visibility = Visibility.Hidden;
             this.Focus();
 
-            ComboBox combox = this.dropDownButton_security;
             String chosen_security = "";
             String default_security = securitySchemes[(securitySchemes.Length > 3 ? 3 : securitySchemes.Length)];
             int count = (securitySchemes.Length > 32 ? 32 : securitySchemes.Length);
@@ -146,7 +145,7 @@ namespace WifiCredentialPrompter
             {
                 if ((mask & m_securityMask) != 0)
                 {
-                    combox.Items.Add(securitySchemes[xx]);
+                    dropDownButton_security.Items.Add(securitySchemes[xx]);
                     default_security = securitySchemes[xx];
                 }
 
@@ -157,16 +156,13 @@ namespace WifiCredentialPrompter
             }
             if (chosen_security == "")
                 chosen_security = default_security;
-            combox.SelectionChanged += OnDropDownItemClick_Security;
-            this.dropDownButton_security = combox;
+            dropDownButton_security.SelectionChanged += OnDropDownItemClick_Security;
 
             this.dropDownButton_security.Text = chosen_security;
 
 
             if( m_IsEnterpriseSecurity == true )
             {
-                string lang = System.Threading.Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName;
-
                 string sep = "\n\n";
 
                 textBlock_networkname.Text = Properties.Resources.EnterpriseSecurityUnsupported + sep + m_ssid;
@@ -243,7 +239,7 @@ namespace WifiCredentialPrompter
  
                 textEdit_securitykey.PasswordChar = '*';
 
-                if (combox.Items.Count <= 0)
+                if (dropDownButton_security.Items.Count <= 0)
                 {
                     this.IsEnabled = false;
                     labelControl_status.Content = Properties.Resources.UseAvailableNetworks;
@@ -502,11 +498,11 @@ namespace WifiCredentialPrompter
         {
             if ((Application.Current != null))
             {
-                Application.Current.Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
 
                     Application.Current.Shutdown();
-                }));
+                });
             }
         }
         private void RefreshThreadFunc()
@@ -550,7 +546,7 @@ namespace WifiCredentialPrompter
                             {
                                 if (this != null)
                                 {
-                                    this.Dispatcher.Invoke((Action)(() =>
+                                    this.Dispatcher.Invoke(() =>
                                     {
                                         DisableControlsForConnectionInProgress(false);
 
@@ -564,7 +560,7 @@ namespace WifiCredentialPrompter
                                          
                                             ErrorWasDisplayedAtleastOnce = true;
                                         }
-                                    }));
+                                    });
                                 }
                             }
                             catch (Exception ex)
@@ -595,7 +591,7 @@ namespace WifiCredentialPrompter
                             {
                                 if (this != null)
                                 {
-                                    this.Dispatcher.Invoke((Action)(() =>
+                                    this.Dispatcher.Invoke(() =>
                                     {
                                         this.labelControl_status.Content = Properties.Resources.ConnectComplete;
                                         this.labelControl_status.Visibility = Visibility.Visible;
@@ -603,7 +599,7 @@ namespace WifiCredentialPrompter
                                         this.pictureBox_error_ok.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("Resources/green_check.png", UriKind.Relative));
                                         this.labelControl_failure_status.Content = "";
                                         this.labelControl_failure_status.Visibility = Visibility.Hidden;
-                                    }));
+                                    });
                                 }
                             }
                             catch (Exception ex)
@@ -624,7 +620,7 @@ namespace WifiCredentialPrompter
                                 {
                                     if (this != null)
                                     {
-                                        this.Dispatcher.Invoke((Action)(() =>
+                                        this.Dispatcher.Invoke(() =>
                                         {
                                             // Looks like succefully connected to a different network - probably because of incorrect passcode, reset controls 
                                             DisableControlsForConnectionInProgress(false); // undisable
@@ -635,7 +631,7 @@ namespace WifiCredentialPrompter
                                             this.labelControl_failure_status.Visibility = Visibility.Visible;
                                           
                                             ErrorWasDisplayedAtleastOnce = true;
-                                        }));
+                                        });
                                     }
                                 }
                                 catch (Exception ex)
@@ -651,11 +647,11 @@ namespace WifiCredentialPrompter
                         {
                             if (this != null)
                             {
-                                this.Dispatcher.Invoke((Action)(() =>
+                                this.Dispatcher.Invoke(() =>
                                 {
                                     this.labelControl_failure_status.Content = "no ssid/bssid";
                                     this.labelControl_failure_status.Visibility = Visibility.Visible;
-                                }));
+                                });
                             }
                         }
                         catch (Exception ex)

@@ -41,8 +41,7 @@ namespace Overclocking.Plugin.Executers
                 Logger.LogInformation(ex,"IOverClockingLifeCycleManager Error ");
             }
 
-            ResponseGetPlatformCompatibilityMessage getPlatformCompatibility = new ResponseGetPlatformCompatibilityMessage(platformCompatibility);
-            return Task.FromResult(getPlatformCompatibility);
+            return Task.FromResult(new ResponseGetPlatformCompatibilityMessage(platformCompatibility));
         }
     }
 }

@@ -36,14 +36,13 @@ namespace Overclocking.Plugin.Utilities
         public int GetRegistryValueInt(string regKey_Path, string keyName, int defaultValue)
         {
             object? regValue = GetRegistryValue(regKey_Path, keyName, defaultValue);
-            if (regValue is string)
+            if (regValue is string stringValue)
             {
-                if (int.TryParse(regValue as string, out int intValue))
+                if (int.TryParse(stringValue, out int intValue))
                     return intValue;
             }
-            else if (regValue is int)
+            else if (regValue is int intValue)
             {
-                int intValue = (int)regValue;
                 return intValue;
             }
             return defaultValue;

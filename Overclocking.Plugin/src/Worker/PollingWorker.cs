@@ -167,7 +167,7 @@ namespace Overclocking.Plugin.Worker
                 else
                 {
                     autoOverclockingPageData.IsInitSuccess = false;
-                    autoOverclockingPageData.SystemCompatibilityFlagsList = initializerResult.SystemCompatibilityFlags ?? null;
+                    autoOverclockingPageData.SystemCompatibilityFlagsList = initializerResult.SystemCompatibilityFlags;
                 }
             }
             catch (Exception ex)

@@ -150,7 +150,7 @@ namespace Overclocking.Plugin.Worker
         private static AutoOverclockingResult GetReturnResult(string processingResult, DataObject.InitializerResult initializerResult, int? isoResult)
         {
             var autoOverclockingResult = new AutoOverclockingResult();
-            autoOverclockingResult.ISOResult = isoResult ?? null;
+            autoOverclockingResult.ISOResult = isoResult;
             if (processingResult == Constant.InitalizeFailReturn)
             {
                 autoOverclockingResult.IsCurrentOCOperationSuccess = false;
@@ -161,7 +161,7 @@ namespace Overclocking.Plugin.Worker
             {
                 autoOverclockingResult.IsCurrentOCOperationSuccess = false;
                 autoOverclockingResult.IsInitSuccess = initializerResult.IsSuccess;
-                autoOverclockingResult.SystemCompatibilityFlagsList = initializerResult.SystemCompatibilityFlags ?? null;
+                autoOverclockingResult.SystemCompatibilityFlagsList = initializerResult.SystemCompatibilityFlags;
             }
             if (processingResult == Constant.OCSuccessReturn)
             {
