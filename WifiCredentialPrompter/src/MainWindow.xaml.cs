@@ -1021,14 +1021,14 @@ namespace WifiCredentialPrompter
             System.Windows.Application.Current.Resources.MergedDictionaries.Add(MainWindow.ThemeList[Themeindex]);
 
             var windowHandle = new WindowInteropHelper(this).EnsureHandle();
-            var darkMode = Themeindex == 0 ? true : false;
+            var darkMode = Themeindex == (int)UIModes.DARK_NUTMETAL ? true : false;
             DwmSetWindowAttribute(
             windowHandle,
             DWMWINDOWATTRIBUTE.DWMWA_USE_IMMERSIVE_DARK_MODE,
             ref darkMode,
             Marshal.SizeOf(typeof(bool)));
 
-            if (Themeindex == 0)
+            if (Themeindex == (int)UIModes.DARK_NUTMETAL)
             {
                 try
                 {
